@@ -10,7 +10,7 @@ using UnityEngine.AI;
 public class Game
 {
     public const string Usage = "usage: N [w] [a] [s] [d] [fire] [e|o|p] [mouse X Y]";
-    public static readonly Vector3 CameraOffset = new Vector3(0, 15, -6), Cube = new Vector3(1, 1, 1);
+    public static readonly Vector3 CameraOffset = new Vector3(0, 15, -6);
     public GameObject Player, Remote, CameraObject, Pickup, Hint, Bullet;
     public GameObject[] Drones;
 
@@ -27,16 +27,15 @@ public class Game
         CameraObject.AddComponent<CameraShaker>();
         Make("GameManager", Vector3.zero).AddComponent<GameManager>();
         Bullet = Prefab("Bullet");
-        Trigger(Bullet, Cube * 0.2f);
+        Trigger(Bullet, 0.2f);
         BulletScript bullet = Bullet.AddComponent<BulletScript>();
         bullet.rigidBody = Bullet.AddComponent<Rigidbody>();
         bullet.HitEffect = Prefab("HitEffect");
         bullet.RecoilPower = 5; bullet.RecoilTime = 0.3f; bullet.SplashDamageRange = 0.3f;
         Player = MakePlayer("Player", new Vector3(0, 1, 0), true);
         Remote = MakePlayer("Remote", new Vector3(0, 1, 8), false);
-        Pickup = Make("GunPickup", new Vector3(3, 1, 0));
-        Pickup.tag = "GunPickup";
-        Trigger(Pickup, Cube);
+        Pickup = Make("GunPickup", new Vector3(3, 1, 0), 0, "GunPickup");
+        Trigger(Pickup, 1);
         Pickup.AddComponent<GunPickupScript>().GunIndex = 1;
         Hint = Make("Hint", Vector3.zero);
         Hint.AddComponent<Disabler>();
@@ -58,10 +57,10 @@ public class Game
         return prefab;
     }
 
-    static void Trigger(GameObject owner, Vector3 size)
+    static void Trigger(GameObject owner, float size)
     {
         Collider box = owner.AddComponent<Collider>();
-        box.size = size; box.isTrigger = true;
+        box.size = new Vector3(size, size, size); box.isTrigger = true;
     }
 
     Gun MakeGun(string name, GameObject shooter, int burst, int damage, float interval, float spread, float speed)
@@ -145,7 +144,7 @@ public class Game
         return $"time x{Time.timeScale:0.00} | player {Player.transform.position} facing {(Player.transform.eulerAngles.y % 360 + 360) % 360:0} health {Player.GetComponent<PlayerScript>().Health}"
             + $" gun {Player.GetComponent<ShootingScript>().SelGun} | remote health {Remote.GetComponent<PlayerScript>().Health}"
             + string.Concat(Drones.Where(d => d).Select(d => d.GetComponent<AIDroneScript>()).Select(d => $" | {d.gameObject.name} {d.transform.position} health {d.Health} {(d.Pathing ? "patrolling" : "aggressive")}"))
-            + $" | bullets {Engine.Objects.Count(o => o.activeSelf && o.GetComponent<BulletScript>())} | seen {view.VisibleTargets.Count} | mesh {view.ViewMeshFilterLight.mesh?.vertices.Length} | camera {CameraObject.transform.position}";
+            + $" | bullets {Engine.Live().OfType<BulletScript>().Count()} | seen {view.VisibleTargets.Count} | mesh {view.ViewMeshFilterLight.mesh?.vertices.Length} | camera {CameraObject.transform.position}";
     }
 
     public static void Main()

@@ -20,12 +20,11 @@ public struct Vector3
     public static Vector3 forward => new Vector3(0, 0, 1);
     public static Vector3 up => new Vector3(0, 1, 0);
     public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
-    public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
+    public Vector3 normalized => magnitude > 1e-5f ? this * (1 / magnitude) : zero;
     public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
     public static Vector3 operator -(Vector3 a, Vector3 b) => a + b * -1;
     public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
     public static Vector3 operator *(float d, Vector3 a) => a * d;
-    public static Vector3 operator /(Vector3 a, float d) => a * (1 / d);
     public static bool operator ==(Vector3 a, Vector3 b) => (a - b).magnitude < 1e-5f;
     public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
     public override string ToString() => $"({x:0.0}, {y:0.0}, {z:0.0})";
@@ -82,9 +81,9 @@ public enum KeyCode { E, O, P }
 // Set by the example: the keys pressed this frame, the mouse buttons and axes held, the mouse's pixel.
 public static class Input
 {
-    public static HashSet<KeyCode> KeysDown = new HashSet<KeyCode>();
-    public static HashSet<int> Buttons = new HashSet<int>();
-    public static Dictionary<string, float> Axes = new Dictionary<string, float>();
+    public static HashSet<KeyCode> KeysDown = new();
+    public static HashSet<int> Buttons = new();
+    public static Dictionary<string, float> Axes = new();
     public static Vector3 mousePosition;
     public static bool GetKeyDown(KeyCode key) => KeysDown.Contains(key);
     public static bool GetMouseButton(int button) => Buttons.Contains(button);
@@ -121,7 +120,7 @@ public class Object
         GameObject copy = new GameObject(original.name) { tag = original.tag, layer = original.layer };
         copy.transform.position = position;
         copy.transform.rotation = rotation;
-        Dictionary<object, object> parts = new Dictionary<object, object> { [original] = copy, [original.transform] = copy.transform };
+        Dictionary<object, object> parts = new() { [original] = copy, [original.transform] = copy.transform };
         foreach (Component part in original.Components)
         {
             copy.Components.Add((Component)(parts[part] = part.MemberwiseClone()));
@@ -157,7 +156,7 @@ public class GameObject : Object
     public int layer;
     public bool activeSelf = true;
     public Transform transform;
-    internal List<Component> Components = new List<Component>();
+    internal List<Component> Components = new();
     public GameObject(string name)
     {
         this.name = name;
@@ -201,7 +200,7 @@ public class Transform : Component
         Vector3 d = worldPosition - position;
         if (d != Vector3.zero)
         {
-            eulerAngles = new Vector3(-MathF.Atan2(d.y, MathF.Sqrt(d.x * d.x + d.z * d.z)), MathF.Atan2(d.x, d.z), 0) / Mathf.Deg2Rad;
+            eulerAngles = new Vector3(-MathF.Atan2(d.y, MathF.Sqrt(d.x * d.x + d.z * d.z)), MathF.Atan2(d.x, d.z), 0) * (180 / MathF.PI);
         }
     }
 }
@@ -241,7 +240,7 @@ public class Collider : Component
     public bool isTrigger;
     internal Vector3 ClosestPoint(Vector3 p)
     {
-        Vector3 min = transform.position - size / 2, max = transform.position + size / 2;
+        Vector3 min = transform.position - size * 0.5f, max = min + size;
         return new Vector3(Math.Clamp(p.x, min.x, max.x), Math.Clamp(p.y, min.y, max.y), Math.Clamp(p.z, min.z, max.z));
     }
     internal bool Overlaps(Collider other) => ClosestPoint(other.ClosestPoint(transform.position)) == other.ClosestPoint(transform.position);
@@ -251,7 +250,7 @@ public class Collider : Component
         float near = 0, far = Mathf.Infinity;
         for (int i = 0; i < 3; i++)
         {
-            float d = dir[i] == 0 ? 1e-9f : dir[i], a = (transform.position[i] - size[i] / 2 - origin[i]) / d, b = a + size[i] / d;
+            float d = dir[i] == 0 ? 1e-9f : dir[i], a = (transform.position[i] - size[i] * 0.5f - origin[i]) / d, b = a + size[i] / d;
             near = MathF.Max(near, MathF.Min(a, b));
             far = MathF.Min(far, MathF.Max(a, b));
         }
@@ -334,9 +333,9 @@ public class MeshFilter : Component
 public static class Engine
 {
     internal const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-    public static List<GameObject> Objects = new List<GameObject>();
-    static List<(Object Owner, float Due, Action Run)> Pending = new List<(Object, float, Action)>();
-    static HashSet<(Collider, Collider)> Contacts = new HashSet<(Collider, Collider)>();
+    public static List<GameObject> Objects = new();
+    static List<(Object Owner, float Due, Action Run)> Pending = new();
+    static HashSet<(Collider, Collider)> Contacts = new();
 
     public static void Reset()
     {
@@ -366,7 +365,7 @@ public static class Engine
         Each("LateUpdate");
     }
 
-    internal static List<Component> Live() => Objects.Where(o => o.activeSelf).SelectMany(o => o.Components).ToList();
+    public static List<Component> Live() => Objects.Where(o => o.activeSelf).SelectMany(o => o.Components).ToList();
     internal static void Schedule(Object owner, float delay, Action run) => Pending.Add((owner, Time.time + delay, run));
     internal static object Send(Object target, string method, params object[] args) => target.GetType().GetMethod(method, Members)?.Invoke(target, args);
 

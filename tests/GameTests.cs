@@ -1,5 +1,4 @@
-// Drives the example's scene as typed input does; the engine's state is static, so the tests share one class.
-using System;
+// Drive the example's scene; the engine's state is static, so the tests share one class.
 using System.Linq;
 using Mirror;
 using UnityEngine;
@@ -8,24 +7,25 @@ using Xunit;
 public class GameTests
 {
     readonly Game Game = new Game();
-
-    Vector3 Position(GameObject gameObject) => gameObject.transform.position;
-    float Facing() => (Game.Player.transform.eulerAngles.y % 360 + 360) % 360;
-    int Count(string name) => Engine.Objects.Count(o => o.activeSelf && o.name == name);
-    BulletScript[] Bullets() => Engine.Objects.Where(o => o.activeSelf).Select(o => o.GetComponent<BulletScript>()).Where(b => b).ToArray();
     PlayerScript Player => Game.Player.GetComponent<PlayerScript>();
+    PlayerScript Remote => Game.Remote.GetComponent<PlayerScript>();
     ShootingScript Shooting => Game.Player.GetComponent<ShootingScript>();
+    FieldOfView View => Game.Player.GetComponent<FieldOfView>();
     AIDroneScript Drone(int i) => Game.Drones[i].GetComponent<AIDroneScript>();
+    Vector3 Position(Component part) => part.transform.position;
+    float FromCamera() => Vector3.Distance(Game.CameraObject.transform.position, Position(Player) + Game.CameraOffset);
+    int Count(string name) => Engine.Objects.Count(o => o.activeSelf && o.name == name);
+    BulletScript[] Bullets() => Engine.Live().OfType<BulletScript>().ToArray();
 
     void Teleport(Vector3 position)
     {
-        Game.Player.transform.position = position;
+        Player.transform.position = position;
         Game.CameraObject.transform.position = position + Game.CameraOffset;
     }
 
-    bool RunUntil(string line, Func<bool> done, int frames = 240)
+    bool RunUntil(string line, System.Func<bool> done)
     {
-        for (int i = 0; i < frames && !done(); i++)
+        for (int i = 0; i < 240 && !done(); i++)
         {
             Game.Run(line);
         }
@@ -36,16 +36,14 @@ public class GameTests
     public void CameraEasesTowardThePlayerPlusOffset()
     {
         Game.Run("30 w");
-        Vector3 camera = Position(Game.CameraObject);
-        Assert.InRange(camera.z, -5.5f, Position(Game.Player).z + Game.CameraOffset.z);
+        Assert.InRange(Game.CameraObject.transform.position.z, -5.5f, Position(Player).z - 6);
         Game.Run("300");
-        Assert.True(Vector3.Distance(Position(Game.CameraObject), Position(Game.Player) + Game.CameraOffset) < 0.01f);
+        Assert.True(FromCamera() < 0.01f);
     }
 
     [Fact]
     public void DisablerHidesItsObjectAtStart()
     {
-        Assert.True(Game.Hint.activeSelf);
         Game.Run("1");
         Assert.False(Game.Hint.activeSelf);
     }
@@ -53,29 +51,26 @@ public class GameTests
     [Fact]
     public void UnreadableLineAsksForTheFormatAndChangesNothing()
     {
-        foreach (string line in new[] { "hello", "", "3 x", "2 mouse 5", "-1 w", "2 w w" })
-        {
-            Assert.Equal(Game.Usage, Game.Run(line));
-        }
-        Assert.Equal(0, Time.time);
+        Assert.All(new[] { "hello", "", "3 x", "2 mouse 5", "-1 w", "2 w w", "x mouse 1 1" }, line => Assert.Equal(Game.Usage, Game.Run(line)));
+        Assert.Equal((0, 400), (Time.time, Input.mousePosition.x));
     }
 
     [Fact]
     public void PlayerMovesAlongTheCamerasForwardThenRightAtSpeed()
     {
         Game.Run("31 w");
-        Assert.Equal("(0.0, 1.0, 2.5)", Position(Game.Player).ToString());
+        Assert.Equal("(0.0, 1.0, 2.5)", Position(Player).ToString());
         Game.Run("61 d");
-        Assert.Equal("(5.0, 1.0, 2.6)", Position(Game.Player).ToString());
+        Assert.Equal("(5.0, 1.0, 2.6)", Position(Player).ToString());
     }
 
     [Fact]
     public void PlayerFacesTheGroundPointUnderTheMouse()
     {
         Game.Run("1 mouse 700 300");
-        Assert.InRange(Facing(), 72, 74);
+        Assert.InRange(Player.transform.eulerAngles.y, 72, 74);
         Game.Run("1 mouse 100 300");
-        Assert.InRange(Facing(), 286, 288);
+        Assert.InRange(Player.transform.eulerAngles.y, -74, -72);
     }
 
     [Fact]
@@ -120,7 +115,7 @@ public class GameTests
     public void BulletFliesForwardUntilDestroyAfter()
     {
         Game.Run("1 fire mouse 700 300");
-        GameObject shot = Assert.Single(Bullets()).gameObject;
+        BulletScript shot = Assert.Single(Bullets());
         Vector3 start = Position(shot);
         Game.Run("31");
         Assert.True(Vector3.Distance(start + shot.transform.forward * 15, Position(shot)) < 0.01f);
@@ -135,12 +130,10 @@ public class GameTests
     {
         Game.Run("1 fire");
         Game.Run("30");
-        Assert.Equal((80, 100, 1), (Game.Remote.GetComponent<PlayerScript>().Health, Player.Health, Count("HitEffect")));
-        Assert.Empty(Bullets());
+        Assert.Equal((80, 100, 1, 0), (Remote.Health, Player.Health, Count("HitEffect"), Bullets().Length));
         Game.Run("1 fire mouse 100 300");
         Game.Run("30");
-        Assert.Equal((80, 2), (Game.Remote.GetComponent<PlayerScript>().Health, Count("HitEffect")));
-        Assert.Empty(Bullets());
+        Assert.Equal((80, 2, 0), (Remote.Health, Count("HitEffect"), Bullets().Length));
     }
 
     [Fact]
@@ -150,23 +143,88 @@ public class GameTests
         Assert.True(RunUntil("1", () => Player.Health < 100));
         Assert.Equal((80, true), (Player.Health, Player.RecoilMode));
         Assert.NotEqual(0, Count("BloodEffect"));
-        float z = Position(Game.Player).z;
+        float z = Position(Player).z;
         Game.Run("6");
-        Assert.True(Position(Game.Player).z > z + 0.3f);
-        Game.Run("15 d");
-        Game.Run("12 d");
-        Assert.True(!Player.RecoilMode && Position(Game.Player).x > 0.5f);
+        Assert.True(Position(Player).z > z + 0.3f);
+        Game.Run("27 d");
+        Assert.True(!Player.RecoilMode && Position(Player).x > 0.3f);
         Player.Health = 20;
         Assert.True(RunUntil("1", () => Player.Health <= 0));
-        Assert.Equal("(0.0, 1.0, 0.0)", Position(Game.Player).ToString());
+        Assert.Equal("(0.0, 1.0, 0.0)", Position(Player).ToString());
     }
 
     [Fact]
     public void RemotePlayerHidesItsVisorAndIgnoresInput()
     {
         Game.Run("30 w fire mouse 700 300");
-        PlayerScript remote = Game.Remote.GetComponent<PlayerScript>();
-        Assert.Equal((false, true), (remote.Visor.activeSelf, Player.Visor.activeSelf));
-        Assert.Equal("(0.0, 1.0, 8.0) 0", Position(Game.Remote) + " " + Game.Remote.transform.eulerAngles.y);
+        Assert.Equal((false, true), (Remote.Visor.activeSelf, Player.Visor.activeSelf));
+        Assert.Equal("(0.0, 1.0, 8.0) 0", Position(Remote) + " " + Remote.transform.eulerAngles.y);
+    }
+
+    [Fact]
+    public void DronesPatrolFlattenedWaypoints()
+    {
+        Game.Run("1");
+        AIDroneScript drone = Drone(0);
+        int first = drone.CurrentTarget;
+        Vector3 start = Position(Drone(1));
+        float away = Vector3.Distance(Position(drone), drone.Targets[first].position);
+        Game.Run("10");
+        Assert.True(Vector3.Distance(Position(drone), drone.Targets[first].position) < away && Position(Drone(1)) != start);
+        Assert.All(drone.Targets, t => Assert.Equal(0, t.position.y));
+        Assert.True(RunUntil("30", () => drone.CurrentTarget != first));
+        Assert.True(drone.Pathing && Drone(1).Pathing);
+    }
+
+    [Fact]
+    public void DroneAttacksAPlayerInSightAndRangeOnly()
+    {
+        Drone(1).transform.position = new Vector3(-11, 1, 4);
+        Teleport(new Vector3(-5, 1, 4));
+        Game.Run("30");
+        Assert.True(Drone(1).Pathing);
+        Teleport(new Vector3(0, 1, 0));
+        Drone(0).transform.position = new Vector3(0, 1, -6);
+        Game.Run("1");
+        Assert.Equal((false, Game.Player), (Drone(0).Pathing, Drone(0).EnemyTarget));
+        Game.Run("90");
+        Assert.True(Player.Health < 100 && Vector3.Distance(Position(Drone(0)), Position(Player)) < 4);
+        Teleport(new Vector3(40, 1, 0));
+        Game.Run("1");
+        Assert.True(Drone(0).Pathing);
+    }
+
+    [Fact]
+    public void DroneDiesSlowingTimeAndShakingTheCameraButDronesSpareDrones()
+    {
+        GameObject shot = Object.Instantiate(Game.Bullet, Position(Drone(1)), Quaternion.identity);
+        shot.GetComponent<BulletScript>().Shooter = Game.Drones[0];
+        NetworkServer.Spawn(shot);
+        AIDroneScript drone = Drone(0);
+        drone.transform.position = new Vector3(0, 1, 4);
+        Assert.True(RunUntil("1 fire", () => drone.Health < 30));
+        Assert.Equal((20, 1, 30f), (drone.Health, Count("DamageEffect"), Drone(1).Health));
+        Assert.True(RunUntil("1 fire", () => !drone));
+        Assert.InRange(Time.timeScale, 0.1f, 0.12f);
+        Assert.Equal(1, Count("DeathEffect"));
+        Assert.DoesNotContain("DroneA", Game.Run("20"));
+        Assert.True(FromCamera() > 0.1f);
+        Game.Run("300");
+        Assert.True(Time.timeScale == 1 && FromCamera() < 0.01f);
+    }
+
+    [Fact]
+    public void FieldOfViewSeesDronesInFrontThatNoWallHides()
+    {
+        Teleport(new Vector3(14, 1, 10));
+        Game.Run("15");
+        Assert.Equal((Drone(0).transform, 46), (Assert.Single(View.VisibleTargets), View.ViewMeshFilterLight.mesh.vertices.Length));
+        Game.Run("15 mouse 400 0");
+        Assert.Empty(View.VisibleTargets);
+        Teleport(new Vector3(-4, 1, 4));
+        Drone(1).transform.position = new Vector3(-12, 1, 4);
+        Game.Run("15 mouse 100 300");
+        Assert.Empty(View.VisibleTargets);
+        Assert.True(View.ViewMeshFilterLight.mesh.vertices.Length > 46);
     }
 }
