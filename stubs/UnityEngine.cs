@@ -66,14 +66,14 @@ public static class Mathf
 
 public static class Random
 {
-    internal static System.Random Source;
+    internal static System.Random Source = new System.Random(1);
     public static float Range(float min, float max) => min + (float)Source.NextDouble() * (max - min);
     public static int Range(int min, int max) => Source.Next(min, max);
 }
 
 public static class Time
 {
-    public static float time, deltaTime, unscaledDeltaTime, timeScale;
+    public static float time, deltaTime, unscaledDeltaTime, timeScale = 1;
 }
 
 public enum KeyCode { E, O, P }
@@ -261,10 +261,6 @@ public class Collider : Component
 public struct Ray
 {
     public Vector3 origin, direction;
-    public Ray(Vector3 origin, Vector3 direction)
-    {
-        this.origin = origin; this.direction = direction;
-    }
 }
 
 public struct RaycastHit
@@ -308,7 +304,7 @@ public class Camera : Component
     {
         float h = MathF.Tan(fieldOfView * Mathf.Deg2Rad / 2);
         Vector3 dir = new Vector3((pos.x * 2 / pixelWidth - 1) * h * pixelWidth / pixelHeight, (pos.y * 2 / pixelHeight - 1) * h, 1);
-        return new Ray(transform.position, transform.TransformDirection(dir));
+        return new Ray { origin = transform.position, direction = transform.TransformDirection(dir) };
     }
 }
 
