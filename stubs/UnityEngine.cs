@@ -381,11 +381,12 @@ public static class Engine
     // Moves each rigidbody by its velocity; a trigger that starts to overlap a solid collider tells both objects' scripts.
     static void Simulate()
     {
-        foreach (Rigidbody body in Live().OfType<Rigidbody>())
+        List<Component> live = Live();
+        foreach (Rigidbody body in live.OfType<Rigidbody>())
         {
             body.transform.position += body.velocity * Time.deltaTime;
         }
-        List<Collider> colliders = Live().OfType<Collider>().ToList();
+        List<Collider> colliders = live.OfType<Collider>().ToList();
         Contacts.RemoveWhere(c => !c.Item1 || !c.Item2);
         foreach (Collider trigger in colliders.Where(c => c.isTrigger))
         {
