@@ -31,7 +31,7 @@ public class Game
         BulletScript bullet = Bullet.AddComponent<BulletScript>();
         bullet.rigidBody = Bullet.AddComponent<Rigidbody>();
         bullet.HitEffect = Prefab("HitEffect");
-        bullet.RecoilPower = 5; bullet.RecoilTime = 0.3f; bullet.SplashDamageRange = 0.3f;
+        bullet.RecoilPower = 5; bullet.RecoilTime = 0.3f; bullet.SplashDamage = 5; bullet.SplashDamageRange = 0.3f;
         Player = MakePlayer("Player", new Vector3(0, 1, 0), true);
         Remote = MakePlayer("Remote", new Vector3(0, 1, 8), false);
         Pickup = Make("GunPickup", new Vector3(3, 1, 0), 0, "GunPickup");
@@ -77,6 +77,7 @@ public class Game
         script.rb = player.AddComponent<Rigidbody>();
         script.Speed = 5; script.HitLayer = 1 << 8;
         script.BloodEffect = Prefab("BloodEffect");
+        script.DeathEffect = Prefab("DeathEffect");
         script.Visor = Make(name + "Visor", position);
         if (local)
         {

@@ -39,7 +39,7 @@ public class AIDroneScript : NetworkBehaviour
         if (CurrentTarget >= Targets.Length)
         {
             CurrentTarget = 0;
-            CurrentTarget += Random.Range(0, 26);
+            CurrentTarget += Random.Range(0, Targets.Length);
         }
         NMA = GetComponent<NavMeshAgent>();
         for (int i = 0; i < Targets.Length; i++)
@@ -68,7 +68,7 @@ public class AIDroneScript : NetworkBehaviour
             if (CurrentTarget >= Targets.Length)
             {
                 CurrentTarget = 0;
-                CurrentTarget += Random.Range(0, 26);
+                CurrentTarget += Random.Range(0, Targets.Length);
             }
         }
         NMA.SetDestination(Targets[CurrentTarget].position);

@@ -61,6 +61,7 @@ public class BulletScript : NetworkBehaviour
                     {
                         CanDamage = false;
                         co.gameObject.GetComponent<AIDroneScript>().RpcGetDamaged(DamageAmount);
+                        Destroyer();
                     }
                 }
             }
@@ -83,11 +84,11 @@ public class BulletScript : NetworkBehaviour
         {
             if (Hits[i].gameObject.tag == "Player")
             {
-                Hits[i].gameObject.GetComponent<PlayerScript>().RpcGetDamaged(DamageAmount, transform.forward, RecoilPower, RecoilTime);
+                Hits[i].gameObject.GetComponent<PlayerScript>().RpcGetDamaged((int)SplashDamage, transform.forward, RecoilPower, RecoilTime);
             }
             else if (Hits[i].gameObject.tag == "Drone")
             {
-                Hits[i].gameObject.GetComponent<AIDroneScript>().RpcGetDamaged(DamageAmount);
+                Hits[i].gameObject.GetComponent<AIDroneScript>().RpcGetDamaged((int)SplashDamage);
             }
         }
     }

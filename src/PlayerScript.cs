@@ -107,12 +107,13 @@ public class PlayerScript : NetworkBehaviour
     }
     public void Death()
     {
-        Destroy(Instantiate(BloodEffect, transform.position, Quaternion.identity), 10);
+        Destroy(Instantiate(DeathEffect, transform.position, Quaternion.identity), 10);
         ReSpawn();
     }
     public void ReSpawn()
     {
         transform.position = StartPos;
+        Health = 100;
     }
     public void RpcEndRecoil()
     {

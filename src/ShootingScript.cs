@@ -37,6 +37,10 @@ public class ShootingScript : NetworkBehaviour
     [Command]
     void CmdFire()
     {
+        if (!Guns[SelGun].CanShoot)
+        {
+            return;
+        }
         for (int i = 0; i < Guns[SelGun].Muzzle.Length; i++)
         {
             for (int a = 0; a < Guns[SelGun].Burst; a++)
@@ -68,6 +72,7 @@ public class ShootingScript : NetworkBehaviour
             return;
         }
         RpcChangeGun(gun);
+        SelGun = gun;
     }
     [ClientRpc]
     void RpcChangeGun(int gun)
@@ -84,8 +89,8 @@ public class ShootingScript : NetworkBehaviour
     }
     IEnumerator FireRate(int gun)
     {
-        Guns[SelGun].CanShoot = false;
+        Guns[gun].CanShoot = false;
         yield return new WaitForSeconds(Guns[gun].Interval);
-        Guns[SelGun].CanShoot = true;
+        Guns[gun].CanShoot = true;
     }
 }

@@ -130,18 +130,18 @@ public class GameTests
     {
         Game.Run("1 fire");
         Game.Run("30");
-        Assert.Equal((80, 100, 1, 0), (Remote.Health, Player.Health, Count("HitEffect"), Bullets().Length));
+        Assert.Equal((85, 100, 1, 0), (Remote.Health, Player.Health, Count("HitEffect"), Bullets().Length));
         Game.Run("1 fire mouse 100 300");
         Game.Run("30");
-        Assert.Equal((80, 2, 0), (Remote.Health, Count("HitEffect"), Bullets().Length));
+        Assert.Equal((85, 2, 0), (Remote.Health, Count("HitEffect"), Bullets().Length));
     }
 
     [Fact]
-    public void HitPlayerBleedsRecoilsThenRespawnsAtZeroHealth()
+    public void HitPlayerBleedsRecoilsThenRespawnsHealedAtZeroHealth()
     {
         Game.Drones[0].transform.position = new Vector3(0, 1, -4);
         Assert.True(RunUntil("1", () => Player.Health < 100));
-        Assert.Equal((80, true), (Player.Health, Player.RecoilMode));
+        Assert.Equal((85, true), (Player.Health, Player.RecoilMode));
         Assert.NotEqual(0, Count("BloodEffect"));
         float z = Position(Player).z;
         Game.Run("6");
@@ -149,7 +149,7 @@ public class GameTests
         Game.Run("27 d");
         Assert.True(!Player.RecoilMode && Position(Player).x > 0.3f);
         Player.Health = 20;
-        Assert.True(RunUntil("1", () => Player.Health <= 0));
+        Assert.True(RunUntil("1", () => Player.Health > 20));
         Assert.Equal("(0.0, 1.0, 0.0)", Position(Player).ToString());
     }
 
@@ -164,6 +164,7 @@ public class GameTests
     [Fact]
     public void DronesPatrolFlattenedWaypoints()
     {
+        Drone(1).Targets = Drone(1).Targets[..2];
         Game.Run("1");
         AIDroneScript drone = Drone(0);
         int first = drone.CurrentTarget;
@@ -173,7 +174,7 @@ public class GameTests
         Assert.True(Vector3.Distance(Position(drone), drone.Targets[first].position) < away && Position(Drone(1)) != start);
         Assert.All(drone.Targets, t => Assert.Equal(0, t.position.y));
         Assert.True(RunUntil("30", () => drone.CurrentTarget != first));
-        Assert.True(drone.Pathing && Drone(1).Pathing);
+        Assert.True(drone.Pathing && Drone(1).Pathing && Drone(1).CurrentTarget < 2);
     }
 
     [Fact]
@@ -203,7 +204,7 @@ public class GameTests
         AIDroneScript drone = Drone(0);
         drone.transform.position = new Vector3(0, 1, 4);
         Assert.True(RunUntil("1 fire", () => drone.Health < 30));
-        Assert.Equal((20, 1, 30f), (drone.Health, Count("DamageEffect"), Drone(1).Health));
+        Assert.Equal((15, 2, 30f), (drone.Health, Count("DamageEffect"), Drone(1).Health));
         Assert.True(RunUntil("1 fire", () => !drone));
         Assert.InRange(Time.timeScale, 0.1f, 0.12f);
         Assert.Equal(1, Count("DeathEffect"));
