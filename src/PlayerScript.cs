@@ -19,9 +19,11 @@ public class PlayerScript : NetworkBehaviour
     public NetworkIdentity NI;
     ShootingScript SS;
     public Vector3 StartPos;
+    int StartHealth;
     void Start()
     {
         SS = GetComponent<ShootingScript>();
+        StartHealth = Health;
         if (!isLocalPlayer)
         {
             Visor.SetActive(false);
@@ -113,7 +115,7 @@ public class PlayerScript : NetworkBehaviour
     public void ReSpawn()
     {
         transform.position = StartPos;
-        Health = 100;
+        Health = StartHealth;
     }
     public void RpcEndRecoil()
     {
