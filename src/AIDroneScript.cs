@@ -75,13 +75,13 @@ public class AIDroneScript : NetworkBehaviour
     }
     public void FindTarget()
     {
-        Collider[] Targets = Physics.OverlapSphere(transform.position, DetectRange, TargetMask);
-        for (int i = 0; i < Targets.Length; i++)
+        Collider[] TargetsInRange = Physics.OverlapSphere(transform.position, DetectRange, TargetMask);
+        for (int i = 0; i < TargetsInRange.Length; i++)
         {
-            Vector3 dir = Targets[i].transform.position - Muzzle.transform.position;
+            Vector3 dir = TargetsInRange[i].transform.position - Muzzle.transform.position;
             if (Physics.Raycast(Muzzle.transform.position, dir, out RaycastHit hit, DetectRange))
             {
-                if(hit.collider.gameObject == Targets[i].gameObject)
+                if(hit.collider.gameObject == TargetsInRange[i].gameObject)
                 {
                     GoAggro(hit.collider.gameObject);
                 }
