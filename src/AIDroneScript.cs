@@ -144,7 +144,7 @@ public class AIDroneScript : NetworkBehaviour
     [ClientRpc]
     public void RpcGetDamaged(int Value)
     {
-        MonoBehaviour.print(Value);
+        print(Value);
         Health -= Value;
         Destroy(Instantiate(DamageEffect, transform.position, Quaternion.identity), 5);
         if (Health <= 0)

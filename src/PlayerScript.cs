@@ -95,7 +95,7 @@ public class PlayerScript : NetworkBehaviour
     [ClientRpc]
     public void RpcGetDamaged(int Value, Vector3 dir, float power, float RecoilTime)
     {
-        MonoBehaviour.print(Value);
+        print(Value);
         Health -= Value;
         Destroy(Instantiate(BloodEffect, transform.position, Quaternion.identity), 5);
         RecoilMode = true;
