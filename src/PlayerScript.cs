@@ -81,13 +81,11 @@ public class PlayerScript : NetworkBehaviour
     }
     public void CmdLookSystem(Vector3 PosToLook)
     {
-        Vector3 _transform1 = new Vector3(PosToLook.x, transform.position.y, PosToLook.z);
-        transform.LookAt(_transform1);
+        transform.LookAt(new Vector3(PosToLook.x, transform.position.y, PosToLook.z));
     }
     public void RpcTargetSetSystem()
     {
-       Vector3 _MousePos = Input.mousePosition;
-        if (Physics.Raycast(Camera.main.ScreenPointToRay(_MousePos), out RaycastHit _ScreenRayHit, Mathf.Infinity, HitLayer))
+        if (Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out RaycastHit _ScreenRayHit, Mathf.Infinity, HitLayer))
         {
             LookPos = _ScreenRayHit.point + Vector3.up * 2.5f;
         }
