@@ -129,13 +129,7 @@ public class AIDroneScript : NetworkBehaviour
                 BulletScr.Shooter = gameObject;
                 BulletScr.DamageAmount = Gun.Damage;
                 BulletScr.force = Gun.BulletSpeed;
-                float TempSpread;
-                float TempSpreadSide;
-                float TempSpreadUp;
-                TempSpread = Random.Range(-Gun.Spread, Gun.Spread);
-                TempSpreadUp = Random.Range(0, Gun.Spread);
-                TempSpreadSide = Random.Range(-Gun.Spread, Gun.Spread);
-                Bullet.transform.Rotate(TempSpread, TempSpreadUp, TempSpreadSide);
+                Bullet.transform.Rotate(Random.Range(-Gun.Spread, Gun.Spread), Random.Range(0, Gun.Spread), Random.Range(-Gun.Spread, Gun.Spread));
                 NetworkServer.Spawn(Bullet);
             }
         }

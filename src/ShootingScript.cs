@@ -50,13 +50,7 @@ public class ShootingScript : NetworkBehaviour
                 BulletScr.Shooter = gameObject;
                 BulletScr.DamageAmount = Guns[SelGun].Damage;
                 BulletScr.force = Guns[SelGun].BulletSpeed;
-                float TempSpread;
-                float TempSpreadSide;
-                float TempSpreadUp;
-                TempSpread = 0;
-                TempSpreadUp = Random.Range(-Guns[SelGun].Spread, Guns[SelGun].Spread);
-                TempSpreadSide = 0;
-                Bullet.transform.Rotate(TempSpread, TempSpreadUp, TempSpreadSide);
+                Bullet.transform.Rotate(0, Random.Range(-Guns[SelGun].Spread, Guns[SelGun].Spread), 0);
                 NetworkServer.Spawn(Bullet);
 
             }
