@@ -38,8 +38,7 @@ public class AIDroneScript : NetworkBehaviour
         CurrentTarget += Random.Range(0, 26);
         if (CurrentTarget >= Targets.Length)
         {
-            CurrentTarget = 0;
-            CurrentTarget += Random.Range(0, Targets.Length);
+            CurrentTarget = Random.Range(0, Targets.Length);
         }
         NMA = GetComponent<NavMeshAgent>();
         for (int i = 0; i < Targets.Length; i++)
@@ -67,8 +66,7 @@ public class AIDroneScript : NetworkBehaviour
             CurrentTarget += Random.Range(0, 26);
             if (CurrentTarget >= Targets.Length)
             {
-                CurrentTarget = 0;
-                CurrentTarget += Random.Range(0, Targets.Length);
+                CurrentTarget = Random.Range(0, Targets.Length);
             }
         }
         NMA.SetDestination(Targets[CurrentTarget].position);
