@@ -243,7 +243,11 @@ public class Collider : Component
         Vector3 min = transform.position - size * 0.5f, max = min + size;
         return new Vector3(Math.Clamp(p.x, min.x, max.x), Math.Clamp(p.y, min.y, max.y), Math.Clamp(p.z, min.z, max.z));
     }
-    internal bool Overlaps(Collider other) => ClosestPoint(other.ClosestPoint(transform.position)) == other.ClosestPoint(transform.position);
+    internal bool Overlaps(Collider other)
+    {
+        Vector3 nearest = other.ClosestPoint(transform.position);
+        return ClosestPoint(nearest) == nearest;
+    }
     // How far along dir the ray enters the box; infinity when it misses or starts inside.
     internal float Enter(Vector3 origin, Vector3 dir)
     {
